@@ -66,6 +66,7 @@ namespace Common
 {
     using System;
     using System.IO;
+    using Enterprise.Common.Logging;
 
     /// <summary>
     /// Loads an assembly early, before the CLR type loader lock can be hit.
@@ -94,20 +95,18 @@ namespace Common
     /// </summary>
     public sealed class StartupEmergencyLogger : IDisposable
     {
-        private static readonly object FileLock = new object();
         private readonly string _componentName;
+        private readonly FileComponentLogger _logger;
 
         public StartupEmergencyLogger(string componentName)
         {
             _componentName = componentName;
+            _logger = new FileComponentLogger { FileName = Path.Combine(Path.GetTempPath(), componentName + ".startup.log") };
         }
 
         public void Write(Exception exception)
         {
-            lock (FileLock)
-            {
-                File.AppendAllText(Path.Combine(Path.GetTempPath(), _componentName + ".startup.log"), string.Format("{0:o} {1}: {2}{3}", DateTime.Now, _componentName, exception, Environment.NewLine));
-            }
+            _logger.Write(EventSeverity.Error, _componentName + ": " + exception);
         }
 
         public void Dispose()
