@@ -58,13 +58,14 @@ namespace Tests
         [InlineData("Anonymous", "Received: from example.com by mx", "example.com", false)]
         [InlineData("Internal", "Subject: x", "", false)]
         [InlineData("", "Subject: x", "example.org", false)]
-        [InlineData("", "Subject: x", "example.com", true)]
+        [InlineData("", "Received: from mail.example.org ([192.0.2.10]) by mx", "example.com", true)]
         public void MailIsInboundByTheAuthAsHeaderReceivedHeadersAndSender(string authAs, string header, string internalDomains, bool inbound)
         {
             var mailItem = Mail.Create("X-MS-Exchange-Organization-AuthAs: " + authAs + "\r\n" + header + "\r\n\r\n");
             var direction = new MailItemDirection(mailItem.FromAddress, mailItem.Recipients.Select(r => r.Address), Mail.Headers(mailItem))
             {
-                InternalDomains = internalDomains.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList()
+                InternalDomains = internalDomains.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList(),
+                ExternalIpAddresses = new[] { "192.0.2.10" }
             };
 
             Assert.Equal(inbound, direction.IsMailInbound);

@@ -108,19 +108,23 @@ namespace Transport.Common
 
     /// <summary>
     /// The first call resolves and caches the method; a missing method throws here and nothing is
-    /// cached for that name.
+    /// cached for that name. Transport threads share the cache, so it is used under its lock.
     /// </summary>
     private static object InvokeMethod(string methodName, object[] arguments)
     {
-      if(!Methods.ContainsKey(methodName))
+      MethodInfo methodInfo;
+      lock (Methods)
       {
-        MethodInfo methodInfo = GetMethodInfo(methodName, arguments);
-        Guard.CheckNotNull(methodInfo, "methodInfo");
-        Methods[methodName] = methodInfo;
+        if(!Methods.TryGetValue(methodName, out methodInfo))
+        {
+          methodInfo = GetMethodInfo(methodName, arguments);
+          Guard.CheckNotNull(methodInfo, "methodInfo");
+          Methods[methodName] = methodInfo;
+        }
       }
 
       // Static methods are invoked with a null target.
-      return Methods[methodName].Invoke(null, arguments);
+      return methodInfo.Invoke(null, arguments);
     }
 
     private static MethodInfo GetMethodInfo(
@@ -253,15 +257,13 @@ namespace Transport.Common
 				// Confirm this message was received from unexpected IP
 				foreach (var receivedIPAddress in ReceivedIpAddresses)
 				{
-					// Both outcomes of this loop return true, so any message reaching it is
-					// treated as inbound.
 					if (this.ExternalIpAddresses.Contains(receivedIPAddress))
 					{
 						return true;
 					}
 				}
 
-				return true;
+				return false;
 			}
     }
 

@@ -34,11 +34,19 @@ namespace Transport.Common
 
       _logger = logger;
       _mailItem = mailItem;
-      // The store object is created and filled in the constructor, so a failed copy leaves no
-      // instance to dispose.
+      // The store object is created and filled in the constructor; a failed copy leaves no
+      // instance to dispose, so the store object is disposed here.
       _storeObject = Guard.GetNotNull(objectStore.CreateObject(), () => new ContractViolationException("CreateObject() return null"));
 
-      CopyMailItemToStoreObject(_mailItem, _storeObject);
+      try
+      {
+        CopyMailItemToStoreObject(_mailItem, _storeObject);
+      }
+      catch
+      {
+        _storeObject.Dispose();
+        throw;
+      }
     }
 
     #region Public methods

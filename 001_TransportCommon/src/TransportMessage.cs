@@ -102,8 +102,11 @@ namespace Transport.Common
     {
       get
       {
-        // Opens a new read stream to get its length and never disposes it.
-        return MailItem.GetMimeReadStream().Length;    
+        // Opens a new read stream to get its length and disposes it.
+        using (var mimeStream = MailItem.GetMimeReadStream())
+        {
+          return mimeStream.Length;
+        }
       }
       set
       {

@@ -72,6 +72,11 @@ namespace Transport.Routing.Antivirus
                         // a malformed header never throws to the caller.
                         return 0;
                     }
+                    catch (OverflowException)
+                    {
+                        // A negative or too large engine version also reads as 0.
+                        return 0;
+                    }
                 }
 
                 return 0;
