@@ -22,7 +22,7 @@ namespace Transport.Common
                 // null.
                 return null;
             }
-            logger.Write(LOGLEVEL, string.Format(parentMethodName + ": read header value: {0} = '{1}'", (object)headerName, (object)header.Value));
+            logger.Write(LOGLEVEL, string.Format(parentMethodName + ": read header value: {0} = '{1}'", headerName, header.Value));
             return header.Value;
         }
 
@@ -31,9 +31,9 @@ namespace Transport.Common
             AdvancedGuard.CheckValuesNotNull(new { logger });
             const EventSeverity LOGLEVEL = EventSeverity.Verbose;
             string parentMethodName = MethodInfo.GetCurrentMethod().Name;
-            logger.Write(LOGLEVEL, string.Format(parentMethodName + ": adding header {0} = '{1}'", (object)headerName, (object)headerValue));
+            logger.Write(LOGLEVEL, string.Format(parentMethodName + ": adding header {0} = '{1}'", headerName, headerValue));
             // Always appends, so calling this twice gives two headers with the same name.
-            headerList.AppendChild((MimeNode)new TextHeader(headerName, headerValue));
+            headerList.AppendChild(new TextHeader(headerName, headerValue));
         }
 
     public static void SetHeaderValue(this HeaderList headerList, string headerName, string newHeaderValue, IComponentLogger logger)  
@@ -46,14 +46,14 @@ namespace Transport.Common
         var header = headerList.FindFirst(headerName);
         if (header != null)
         {
-            logger.Write(LOGLEVEL, string.Format(parentMethodName + ": updating header {0} content: '{1}' -> '{2}'", (object) headerName,
-                                                   (object) header.Value, (object) newHeaderValue));
+            logger.Write(LOGLEVEL, string.Format(parentMethodName + ": updating header {0} content: '{1}' -> '{2}'", headerName,
+                                                   header.Value, newHeaderValue));
             header.Value = newHeaderValue;
         }
         else
         {
-            logger.Write(LOGLEVEL, string.Format(parentMethodName + ": adding new header: {0} = '{1}'", (object) headerName,
-                                                   (object) newHeaderValue));
+            logger.Write(LOGLEVEL, string.Format(parentMethodName + ": adding new header: {0} = '{1}'", headerName,
+                                                   newHeaderValue));
             // When the header is absent it is appended at the end of the list.
             headerList.AppendChild(new TextHeader(headerName, newHeaderValue));
         }
