@@ -55,8 +55,7 @@ namespace Transport.Common
 
     internal static bool IsBodyContentType(string contentType)
     {      
-	    object[] arguments = new object[] { contentType };
-      return (bool)InvokeMethod("IsBodyContentType", arguments);
+      return (bool)InvokeMethod("IsBodyContentType", new object[] { contentType });
     }
 
     internal static string GetFileName(
@@ -78,8 +77,7 @@ namespace Transport.Common
       AttachmentType attachmentType,
       string value)
     {
-	    object[] arguments = new object[] { attachmentPart, attachmentType, value };
-      InvokeMethod("SetFileName", arguments);
+      InvokeMethod("SetFileName", new object[] { attachmentPart, attachmentType, value });
     }
 
     /// <summary>
@@ -90,16 +88,14 @@ namespace Transport.Common
     internal static Encoding GetEncoding(
       MimePart part)
     {
-	    object[] arguments = new object[] { part };
-      return (Encoding)InvokeMethod("GetEncoding", arguments);
+      return (Encoding)InvokeMethod("GetEncoding", new object[] { part });
     }
 
     internal static void SetEncoding(
       MimePart part,
       Encoding encoding)
     {
-      object[] arguments = new object[] { part, encoding };
-      InvokeMethod("SetEncoding", arguments);
+      InvokeMethod("SetEncoding", new object[] { part, encoding });
     }
 
     #endregion
@@ -304,9 +300,8 @@ namespace Transport.Common
 		{
 			get
 			{
-				var receivedHeaders = _headers.FindAll(HeaderId.Received);
 				// Take domain only, use LINQ
-        return (from ReceivedHeader header in receivedHeaders select header.From).ToList();
+        return (from ReceivedHeader header in _headers.FindAll(HeaderId.Received) select header.From).ToList();
 			}
 		}
 
@@ -314,9 +309,8 @@ namespace Transport.Common
 		{
 			get
 			{
-			  var receivedHeaders = _headers.FindAll(HeaderId.Received);
 				// Only take items with IP address, then take IP address only, use LINQ
-        return (from ReceivedHeader header in receivedHeaders
+        return (from ReceivedHeader header in _headers.FindAll(HeaderId.Received)
                 where header.FromTcpInfo != null
                 select header.FromTcpInfo.Trim("()[]".ToCharArray())).ToList();
 			}

@@ -121,9 +121,8 @@ namespace Transport.Common
 
       using (Stream mimeStream = mailItem.GetReadStream())
       {        
-        var writeStream = mimeStream.CarryAll(storeObject);
         // Leaves the store object rewound to its start.
-        writeStream.Seek(0, SeekOrigin.Begin);
+        mimeStream.CarryAll(storeObject).Seek(0, SeekOrigin.Begin);
       }      
     }
 

@@ -40,10 +40,8 @@ namespace Transport.Common
     {
       get
       {
-        RoutingAddress routingAddress = MailItem.FromAddress;
-
         // An invalid sender address gives an empty string.
-        return routingAddress.IsValid ? 
+        return MailItem.FromAddress.IsValid ? 
           MailItem.FromAddress.ToString() : 
           string.Empty;
       }      
@@ -186,8 +184,7 @@ namespace Transport.Common
     {
       // Envelope recipients are used, not the To or Cc headers.
       var envelopeRecipients = new List<EnvelopeRecipient>(MailItem.Recipients);
-      string[] stringEnvelopeRecipients = envelopeRecipients.ConvertAll(r => r.Address.ToString()).ToArray();
-      return stringEnvelopeRecipients;
+      return envelopeRecipients.ConvertAll(r => r.Address.ToString()).ToArray();
     }
   }
 

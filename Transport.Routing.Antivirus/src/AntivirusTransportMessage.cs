@@ -53,16 +53,14 @@ namespace Transport.Routing.Antivirus
             {
                 // A fresh stamp reader is built on each access, so every read reflects the root
                 // part's headers as they are now.
-                var headers = this.MailItem.Message.MimeDocument.RootPart.Headers;
-                return new AntivirusStamp(headers, _vendorName, _logger).StampValue;
+                return new AntivirusStamp(this.MailItem.Message.MimeDocument.RootPart.Headers, _vendorName, _logger).StampValue;
             }
 
             set
             {
-                var headers = this.MailItem.Message.MimeDocument.RootPart.Headers;
                 // The setter works directly on the root part's live header list, so the change
                 // goes into the message itself.
-                new AntivirusStamp(headers, _vendorName, _logger).StampValue = value;
+                new AntivirusStamp(this.MailItem.Message.MimeDocument.RootPart.Headers, _vendorName, _logger).StampValue = value;
             }
         }
 

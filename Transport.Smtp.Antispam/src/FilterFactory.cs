@@ -75,10 +75,9 @@ namespace Transport.Smtp.Antispam
 
         private static void LoadTransportAntispamCommonAssembly()
         {
-                string assemblyName = Path.Combine(PathHelper.GetExecutingAssemblyDirectoryFullPath(), "Transport.Antispam.Common.dll");
                 // LoadFrom uses the full path beside the executing assembly, not the normal
                 // probing paths.
-                Assembly.LoadFrom(assemblyName);
+                Assembly.LoadFrom(Path.Combine(PathHelper.GetExecutingAssemblyDirectoryFullPath(), "Transport.Antispam.Common.dll"));
         }
     }
 }
